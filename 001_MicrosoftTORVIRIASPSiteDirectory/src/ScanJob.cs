@@ -1,0 +1,73 @@
+using System;
+using Microsoft.SharePoint;
+using Microsoft.SharePoint.Administration;
+
+namespace Microsoft.TORVIRIA.SPSiteDirectory2010
+{
+    /// <summary>
+    /// Builds or refreshes directory listings for every site collection in the job's web
+    /// application, and optionally for every subweb.
+    /// </summary>
+    public class ScanJob : SPJobDefinition
+    {
+        public ScanJob() : base() { }
+
+        // Constructor
+        public ScanJob(SPWebApplication webApp)
+            : base(GlobalConstants.ScanJobName, webApp, null, SPJobLockType.Job)
+        {
+            this.Title = GlobalConstants.ScanJobName;
+        }
+
+        public override void Execute(Guid targetInstanceId)
+        {
+            GlobalMethods globalMethods = new GlobalMethods();
+
+            try
+            {
+                ScanJobSettings scanJobSettings = new ScanJobSettings().GetOrCreateScanJobSettings(base.WebApplication);
+                ScanJobHelperMethods scanJobHelperMethods = new ScanJobHelperMethods();
+                GlobalSolutionSettings globalSolutionSettings = new GlobalSolutionSettings().GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+
+                if (globalMethods.DoesSiteExist(globalSolutionSettings.SiteDirectoryURL))
+                {
+                    using (SPSite siteDirectorySite = new SPSite(globalSolutionSettings.SiteDirectorySiteGuid))
+                    {
+                        using (SPWeb siteDirectoryWeb = siteDirectorySite.OpenWeb(globalSolutionSettings.SiteDirectoryWebGuid))
+                        {
+                            // SPSite objects returned by Sites and webs from AllWebs are not
+                            // disposed here.
+                            foreach (SPSite selectedSite in base.WebApplication.Sites)
+                            {
+                                if (scanJobSettings.IncludeSubSites)
+                                {
+                                    foreach (SPWeb selectedWeb in selectedSite.AllWebs)
+                                    {
+                                        scanJobHelperMethods.ProcessSiteListing(siteDirectoryWeb, selectedWeb, base.WebApplication);
+                                    }
+                                }
+
+                                else
+                                {
+                                    // Disposing RootWeb is needed here, but the site that owns it
+                                    // is not disposed.
+                                    using (SPWeb selectedWeb = selectedSite.RootWeb)
+                                    {
+                                        scanJobHelperMethods.ProcessSiteListing(siteDirectoryWeb, selectedWeb, base.WebApplication);
+                                    }
+                                }
+                            }
+
+                            globalMethods.WriteULSEntry(null, TraceSeverity.Medium, "ScanJob succeeded on " + siteDirectorySite.WebApplication.Name.ToString());
+                        }
+                    }
+                }          
+            }
+
+            catch (Exception ex)
+            {
+                globalMethods.WriteULSEntry(ex, TraceSeverity.Unexpected, null);
+            }
+        }
+    }
+}
