@@ -28,7 +28,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         public override void Execute(Guid targetInstanceId)
         {
             GlobalMethods globalMethods = new GlobalMethods();
-            GlobalSolutionSettings globalSolutionSettings = new GlobalSolutionSettings().GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+            GlobalSolutionSettings globalSolutionSettings = globalMethods.GetOrCreateGlobalSolutionSettings(SPFarm.Local);
             
             try
             {
@@ -42,10 +42,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
                             if (siteListings.Items.Count != 0)
                             {
-                                // Items.Count is re-read on every pass. A deletion shifts later
-                                // items down one place, so the item after a deleted one is skipped
-                                // this run.
-                                for (int SiteListingCounter = 0; SiteListingCounter < siteListings.Items.Count; SiteListingCounter++)
+                                // Items is re-read on every pass. The list is walked from its end,
+                                // so a deletion only shifts items that were already checked.
+                                for (int SiteListingCounter = siteListings.Items.Count - 1; SiteListingCounter >= 0; SiteListingCounter--)
                                 {
                                     SPListItem currentSiteListing = siteListings.Items[SiteListingCounter];
                                     Hashtable updatedProperties = new Hashtable();
@@ -60,7 +59,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                                         
                                         // For example, with a threshold of 3, deletion happens on
                                         // the third consecutive missing run.
-                                        if (updatedScanValue >= globalSolutionSettings.DeleteBrokenListingNumberScans)
+                                        if (updatedScanValue >= globalMethods.GetOrCreateDeleteListingJobSettings(base.WebApplication).DeleteBrokenListingNumberScans)
                                         {
                                             globalMethods.DeleteSiteListingItem(siteListings, currentSiteListing.ID);
                                         }

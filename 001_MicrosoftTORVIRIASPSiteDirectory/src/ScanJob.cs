@@ -1,6 +1,7 @@
 using System;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
+using Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob;
 
 namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 {
@@ -25,9 +26,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
             try
             {
-                ScanJobSettings scanJobSettings = new ScanJobSettings().GetOrCreateScanJobSettings(base.WebApplication);
+                ScanJobSettings scanJobSettings = globalMethods.GetOrCreateScanJobSettings(base.WebApplication);
                 ScanJobHelperMethods scanJobHelperMethods = new ScanJobHelperMethods();
-                GlobalSolutionSettings globalSolutionSettings = new GlobalSolutionSettings().GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+                GlobalSolutionSettings globalSolutionSettings = globalMethods.GetOrCreateGlobalSolutionSettings(SPFarm.Local);
 
                 if (globalMethods.DoesSiteExist(globalSolutionSettings.SiteDirectoryURL))
                 {

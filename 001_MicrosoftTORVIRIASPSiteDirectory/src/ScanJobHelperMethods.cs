@@ -5,6 +5,7 @@ using System.Text.RegularExpressions;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.Utilities;
+using Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob;
 
 namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 {

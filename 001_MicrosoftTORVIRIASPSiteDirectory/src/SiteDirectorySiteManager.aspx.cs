@@ -24,7 +24,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         protected override void OnLoad(EventArgs e)
         {
             GlobalMethods globalMethods = new GlobalMethods();
-            GlobalSolutionSettings globalSolutionSettings = new GlobalSolutionSettings().GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+            GlobalSolutionSettings globalSolutionSettings = globalMethods.GetOrCreateGlobalSolutionSettings(SPFarm.Local);
 
             if (!IsPostBack)
             {
@@ -60,7 +60,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         protected void DisableButton_OnClick(object sender, EventArgs e)
         {
             GlobalMethods globalMethods = new GlobalMethods();
-            GlobalSolutionSettings globalSolutionSettings = new GlobalSolutionSettings().GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+            GlobalSolutionSettings globalSolutionSettings = globalMethods.GetOrCreateGlobalSolutionSettings(SPFarm.Local);
 
             try
             {
@@ -109,7 +109,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         protected void OKButton_OnClick(object sender, EventArgs e)
         {
             GlobalMethods globalMethods = new GlobalMethods();
-            GlobalSolutionSettings globalSolutionSettings = new GlobalSolutionSettings().GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+            GlobalSolutionSettings globalSolutionSettings = globalMethods.GetOrCreateGlobalSolutionSettings(SPFarm.Local);
 
             try
             {

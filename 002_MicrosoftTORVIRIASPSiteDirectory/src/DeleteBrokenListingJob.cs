@@ -56,9 +56,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     {
                         using (SPWeb siteDirectoryWeb = siteDirectorySite.OpenWeb(gSettings.SiteDirectoryWebGuid))
                         {
-                            // The Items collection is read on every loop pass; recycling an item
-                            // shrinks the count, so the next item shifts down to index i and is
-                            // skipped until the next run.
+                            // The Items collection is read on every loop pass; the list is walked
+                            // from its end, so recycling an item only shifts items already checked.
                             SPList siteListingsList = siteDirectoryWeb.GetList(g.GetSiteListingsListURL(siteDirectoryWeb));
 
                             if (siteListingsList.Items.Count != 0)
@@ -67,7 +66,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                                 //if it doesn't increment the count then check if the site has been checked enough
                                 //for it to be certain the site is not there, if so delete the list item, if not
                                 //then we need to update the item with the incremented check count
-                                for (int i = 0; i < siteListingsList.Items.Count; i++)
+                                for (int i = siteListingsList.Items.Count - 1; i >= 0; i--)
                                 {
                                     SPListItem li = siteListingsList.Items[i];
                                     Hashtable ht = new Hashtable();

@@ -6,6 +6,7 @@ using System.Net;
 using System.Collections;
 using System.Web.UI.WebControls;
 using System.Text;
+using Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob;
 
 namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 {
@@ -139,7 +140,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         /// <param name="ex">Exception object, can be null if message is provided</param>
         /// <param name="tSev">SPTraceSeverity i.e. TraceSeverity.Unexpected</param>
         /// <param name="message">An optional custom message to be written instead of exception details</param>
-        public void WriteULSEntry(Exception ex, Microsoft.SharePoint.Administration.TraceSeverity tSev, string message)
+        public void WriteULSEntry(Exception ex, Microsoft.SharePoint.Administration.TraceSeverity tSev, string message = null)
         {
             // The category is built on each call; the trace id 100 is shared by every entry this
             // class writes.

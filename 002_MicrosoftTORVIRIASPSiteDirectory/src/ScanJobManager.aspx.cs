@@ -5,6 +5,7 @@ using Microsoft.SharePoint.Administration;
 using Microsoft.SharePoint.WebControls;
 using System.Web.UI.WebControls;
 using Microsoft.SharePoint.Utilities;
+using Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob;
 
 namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 {

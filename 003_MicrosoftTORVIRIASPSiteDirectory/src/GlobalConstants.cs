@@ -53,6 +53,14 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             }
         }
 
+        internal static Guid AddSiteListingContentTypeFeatureID
+        {
+            get
+            {
+                return new Guid("9d7f2c61-4b0e-4f7a-8e55-2b6c1d0a7f43");
+            }
+        }
+
         internal static Guid ScanJobFeatureID
         {
             get

@@ -197,6 +197,49 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         }
 
         /// <summary>
+        /// Retrieves the server path for the site listings list of the configured site directory
+        /// </summary>
+        /// <returns>the server path, or an empty string when no site directory is configured</returns>
+        public string GetSiteListingsListURL()
+        {
+            string returnValue = "";
+            GlobalSolutionSettings setting = GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+            if (setting.IsSiteDirectoryConfigured)
+            {
+                using (SPSite siteDirectory = new SPSite(setting.SiteDirectoryGuid))
+                {
+                    returnValue = GetSiteListingsListURL(siteDirectory.RootWeb);
+                }
+            }
+            return returnValue;
+        }
+
+        /// <summary>
+        /// Retrieves the web application that holds the configured site directory
+        /// </summary>
+        /// <returns>the web application, or null when no site directory is configured</returns>
+        public SPWebApplication GetSiteDirectoryWebApplication()
+        {
+            SPWebApplication returnValue = null;
+            try
+            {
+                GlobalSolutionSettings setting = GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+                if (setting.IsSiteDirectoryConfigured)
+                {
+                    using (SPSite siteDirectory = new SPSite(setting.SiteDirectoryGuid))
+                    {
+                        returnValue = siteDirectory.WebApplication;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                WriteULSEntry(ex, TraceSeverity.Unexpected, null);
+            }
+            return returnValue;
+        }
+
+        /// <summary>
         /// Retrieves or creates the settings object for the scan job
         /// </summary>
         /// <param name="webApplication">the web application the scan job will be executed on</param>
@@ -263,6 +306,52 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             catch (Exception ex)
             {
                 WriteULSEntry(ex, TraceSeverity.Unexpected, null);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the specified site listing item of the configured site directory to the recycle bin
+        /// </summary>
+        /// <param name="listItemID">the ID of the list item to recycle</param>
+        public void DeleteSiteListingItem(int listItemID)
+        {
+            try
+            {
+                DeleteSiteListingItem(GetSiteListingsList(), listItemID);
+            }
+            catch (Exception ex)
+            {
+                WriteULSEntry(ex, TraceSeverity.Unexpected, null);
+            }
+        }
+
+        /// <summary>
+        /// Locks and updates a specified site listing item of the configured site directory
+        /// </summary>
+        /// <param name="listItemID">the ID of the item to update</param>
+        /// <param name="fieldsToUpdate">a hash table of the fields and their values that should be
+        /// set on the list item</param>
+        public void LockUpdateListItem(int listItemID, Hashtable fieldsToUpdate)
+        {
+            try
+            {
+                LockUpdateListItem(GetSiteListingsList(), listItemID, fieldsToUpdate);
+            }
+            catch (Exception ex)
+            {
+                WriteULSEntry(ex, TraceSeverity.Unexpected, null);
+            }
+        }
+
+        /// <summary>
+        /// Opens the site listings list of the configured site directory
+        /// </summary>
+        private SPList GetSiteListingsList()
+        {
+            GlobalSolutionSettings setting = GetOrCreateGlobalSolutionSettings(SPFarm.Local);
+            using (SPSite siteDirectory = new SPSite(setting.SiteDirectoryGuid))
+            {
+                return siteDirectory.RootWeb.GetList(GetSiteListingsListURL(siteDirectory.RootWeb));
             }
         }
 

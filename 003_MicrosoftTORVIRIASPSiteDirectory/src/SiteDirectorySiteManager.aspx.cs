@@ -105,13 +105,11 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             try
             {
                 GlobalSolutionSettings solutionSettings = method.GetOrCreateGlobalSolutionSettings(Microsoft.SharePoint.Administration.SPFarm.Local);
-                // The SPSite is opened from the saved Guid before IsSiteDirectoryConfigured is
-                // checked, so the Guid must resolve to an existing site collection even when
-                // nothing is configured; otherwise the constructor throws, the redirect below is
-                // skipped and only the generic error text is shown.
-                using (SPSite site = new SPSite(solutionSettings.SiteDirectoryGuid))
+                // The SPSite is opened from the saved Guid only once IsSiteDirectoryConfigured is
+                // checked, so Disable with nothing configured just redirects.
+                if (solutionSettings.IsSiteDirectoryConfigured)
                 {
-                    if (solutionSettings.IsSiteDirectoryConfigured)
+                    using (SPSite site = new SPSite(solutionSettings.SiteDirectoryGuid))
                     {
                         //Deactivate the previous one, leaving featuredefinition in place, for safety
                         site.AllowUnsafeUpdates = true;

@@ -34,6 +34,13 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         [PersistedAttribute]
         public bool IsSiteDirectoryConfigured;
 
+        /// <summary>
+        /// The URL of the site directory site collection when it was configured, used to check
+        /// that it still exists.
+        /// </summary>
+        [PersistedAttribute]
+        public Uri SiteDirectoryURI;
+
         #region constructors
         /// <summary>
         /// Parameterless constructor is needed so SharePoint can rebuild the persisted object from

@@ -137,8 +137,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 {
                     if (WebAppSelector.CurrentItem != null)
                     {
-                        // The feature is force-activated without first deactivating, so any job
-                        // already on this web application is kept.
+                        // Deactivating first removes any existing job, so saving again replaces the
+                        // schedule rather than adding a second job with the same name.
+                        gm.DeactivateFeatureInWebApp(WebAppSelector.CurrentItem, GlobalConstants.ScanJobFeatureID);
                         WebAppSelector.CurrentItem.Features.Add(new Guid("53254bb4-e750-446d-a1df-e4738320a6e5"), true);
 
                         // Scheduled after the feature is activated so the job belongs to an active

@@ -40,6 +40,14 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
         public Guid JobDefinitionGUID;
         [Persisted]
         public string ExclusionURLs;
+        [Persisted]
+        public bool IncludeSubSites;
+        [Persisted]
+        public bool UseSiteLogo;
+        [Persisted]
+        public bool EnsureSiteLogo;
+        [Persisted]
+        public string DefaultLogoURL;
         
 
         #region Constructors

@@ -136,14 +136,12 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.DeleteBrokenListingJob
                         SPList listingsList = sdir_sitecol.RootWeb.GetList(gm.GetSiteListingsListURL());
 
                         // Items is re-queried on each access, so Count and the indexer each hit
-                        // the database; items deleted during the loop shift the indexes that
-                        // follow.
+                        // the database; the list is walked from its end, so items deleted during
+                        // the loop only shift the indexes already checked.
                         if (listingsList.Items.Count != 0)
                         {
-                            for (int i = 0; i < listingsList.Items.Count; i++)
+                            for (int i = listingsList.Items.Count - 1; i >= 0; i--)
                             {
-                                // A listing deleted at index i moves the next item down to i,
-                                // which the incremented counter then skips until the next run.
                                 SPListItem siteListingItem = listingsList.Items[i];
 
                                 Hashtable fieldHashTable = new Hashtable();
