@@ -34,7 +34,7 @@ namespace SPSiteDirectory.Host
         /// <summary>The value of the drop-down option showing this text, as a browser would post it.</summary>
         public string OptionValue(string text)
         {
-            Match option = Regex.Match(Html, "<option[^>]*value=\"([^\"]*)\"[^>]*>" + Regex.Escape(HttpUtility.HtmlEncode(text)) + "</option>");
+            Match option = Regex.Match(Html, "<option[^>]*value=\"([^\"]*)\"[^>]*>\\s*" + Regex.Escape(HttpUtility.HtmlEncode(text)) + "\\s*</option>");
             return option.Success ? HttpUtility.HtmlDecode(option.Groups[1].Value) : null;
         }
     }
@@ -65,10 +65,10 @@ namespace SPSiteDirectory.Host
             return host;
         }
 
-        /// <summary>The folder holding the solution file, found upward from this assembly.</summary>
+        /// <summary>The folder holding the solution file, found upward from the running program.</summary>
         public static string RepositoryRoot()
         {
-            string folder = Path.GetDirectoryName(typeof(FarmHost).Assembly.Location);
+            string folder = AppDomain.CurrentDomain.BaseDirectory;
             while (!File.Exists(Path.Combine(folder, "SPSiteDirectory2010.sln")))
             {
                 folder = Path.GetDirectoryName(folder);
