@@ -3,6 +3,10 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using SPSiteDirectory.Host;
+using Xunit;
+
+// Each host runs Mono's ASP.NET in its own application domain; starting two at once can deadlock.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace SPSiteDirectory.Tests
 {
