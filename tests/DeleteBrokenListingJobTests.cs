@@ -34,15 +34,18 @@ namespace SPSiteDirectory.Tests
         }
 
         [Theory]
-        [InlineData(1)]
-        [InlineData(2)]
-        [InlineData(3)]
-        [InlineData(4)]
-        public void Without_a_directory_the_page_says_so_and_disables_OK(int part)
+        [InlineData(Farm.ScanPage, 1)]
+        [InlineData(Farm.ScanPage, 2)]
+        [InlineData(Farm.ScanPage, 3)]
+        [InlineData(Farm.DeletePage, 1)]
+        [InlineData(Farm.DeletePage, 2)]
+        [InlineData(Farm.DeletePage, 3)]
+        [InlineData(Farm.DeletePage, 4)]
+        public void Job_pages_without_a_directory_say_so_and_disable_OK(string path, int part)
         {
             using (FarmHost host = Farm.Start(part))
             {
-                PageResult page = host.Get(Farm.DeletePage);
+                PageResult page = host.Get(path);
 
                 Assert.Contains(Farm.NotConfigured, page.Html);
                 Assert.Equal("disabled", Farm.Input(page, "OKButton", "disabled"));

@@ -48,22 +48,6 @@ namespace SPSiteDirectory.Tests
         [InlineData(1)]
         [InlineData(2)]
         [InlineData(3)]
-        public void Without_a_directory_the_page_says_so_and_disables_OK(int part)
-        {
-            using (FarmHost host = Farm.Start(part))
-            {
-                PageResult page = host.Get(Farm.ScanPage);
-
-                Assert.Contains(Farm.NotConfigured, page.Html);
-                Assert.Equal("disabled", Farm.Input(page, "OKButton", "disabled"));
-                Assert.Equal(part < 3 ? "disabled" : null, Farm.Input(page, "DisableButton", "disabled"));
-            }
-        }
-
-        [Theory]
-        [InlineData(1)]
-        [InlineData(2)]
-        [InlineData(3)]
         [InlineData(4)]
         public void The_job_lists_each_site_collection_and_updates_the_same_items_on_the_next_run(int part)
         {
