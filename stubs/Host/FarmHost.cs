@@ -163,9 +163,16 @@ namespace SPSiteDirectory.Host
         {
             SPWeb web = new SPSite(webUrl).OpenWeb();
             SPList list = web.GetList(web.ServerRelativeUrl.TrimEnd('/') + "/" + listUrl);
-            return list.Items.Select(item => list.Fields.Where(f => item[f.InternalName] != null)
-                .ToDictionary(f => f.InternalName, f => Convert.ToString(item[f.InternalName], CultureInfo.InvariantCulture))
-                .Concat(new[] { new KeyValuePair<string, string>("ID", item.ID.ToString()) }).ToDictionary(p => p.Key, p => p.Value)).ToList();
+            List<Dictionary<string, string>> items = new List<Dictionary<string, string>>();
+            foreach (SPListItem item in list.Items)
+            {
+                Dictionary<string, string> values = list.Fields.Where(f => item[f.InternalName] != null)
+                    .ToDictionary(f => f.InternalName, f => Convert.ToString(item[f.InternalName], CultureInfo.InvariantCulture));
+                values["ID"] = item.ID.ToString();
+                items.Add(values);
+            }
+
+            return items;
         }
 
         /// <summary>The field names of a list, or null when the web has no such list.</summary>
