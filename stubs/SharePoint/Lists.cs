@@ -68,7 +68,7 @@ namespace Microsoft.SharePoint
             FieldList.Add(new SPField("Title", "Title", "Text"));
         }
 
-        public string Title { get; private set; }
+        internal string Title { get; private set; }
 
         public SPWeb ParentWeb { get; private set; }
 

@@ -470,7 +470,7 @@ namespace Microsoft.SharePoint
             Title = title;
         }
 
-        public string Name { get; private set; }
+        internal string Name { get; private set; }
 
         public string Title { get; private set; }
     }
