@@ -39,11 +39,22 @@ namespace SPSiteDirectory.Host
         }
     }
 
-    public sealed class FarmHost : MarshalByRefObject, IDisposable
+    /// <summary>
+    /// One part's web application, driven from the caller's side: each call goes to the farm in
+    /// the web application's domain, which Dispose unloads from here.
+    /// </summary>
+    public sealed class FarmHost : IDisposable
     {
-        private readonly Dictionary<string, string> lastPages = new Dictionary<string, string>();
-        private string root;
-        private Uri server;
+        private readonly FarmServer server;
+        private readonly AppDomain domain;
+        private readonly string webRoot;
+
+        private FarmHost(FarmServer server, string webRoot)
+        {
+            this.server = server;
+            this.domain = server.Domain;
+            this.webRoot = webRoot;
+        }
 
         /// <summary>Deploys part 1 to 4 (its build in &lt;part&gt;/bin) with the farm in farmXmlPath.</summary>
         public static FarmHost Start(int part, string farmXmlPath)
@@ -60,9 +71,9 @@ namespace SPSiteDirectory.Host
 
             File.Copy(typeof(FarmHost).Assembly.Location, Path.Combine(webRoot, "bin", Path.GetFileName(typeof(FarmHost).Assembly.Location)), true);
             File.WriteAllText(Path.Combine(webRoot, "web.config"), "<?xml version=\"1.0\"?>\n<configuration>\n  <system.web>\n    <compilation debug=\"true\" />\n    <customErrors mode=\"Off\" />\n  </system.web>\n</configuration>\n");
-            FarmHost host = (FarmHost)ApplicationHost.CreateApplicationHost(typeof(FarmHost), "/", webRoot);
-            host.Load(webRoot, Path.GetFullPath(farmXmlPath));
-            return host;
+            FarmServer server = (FarmServer)ApplicationHost.CreateApplicationHost(typeof(FarmServer), "/", webRoot);
+            server.Load(webRoot, Path.GetFullPath(farmXmlPath));
+            return new FarmHost(server, webRoot);
         }
 
         /// <summary>The folder holding the solution file, found upward from the running program.</summary>
@@ -77,12 +88,90 @@ namespace SPSiteDirectory.Host
             return folder;
         }
 
+        public PageResult Get(string path)
+        {
+            return server.Get(path);
+        }
+
+        public PageResult Post(string path, Dictionary<string, string> changes)
+        {
+            return server.Post(path, changes);
+        }
+
+        public void LayPage(string path, string content)
+        {
+            server.LayPage(path, content);
+        }
+
+        public string[] RunTimerJobs()
+        {
+            return server.RunTimerJobs();
+        }
+
+        public bool DeleteSite(string url)
+        {
+            return server.DeleteSite(url);
+        }
+
+        public bool RestoreSite(string url)
+        {
+            return server.RestoreSite(url);
+        }
+
+        public List<Dictionary<string, string>> ListItems(string webUrl, string listUrl)
+        {
+            return server.ListItems(webUrl, listUrl);
+        }
+
+        public void AddListItem(string webUrl, string listUrl, Dictionary<string, string> values)
+        {
+            server.AddListItem(webUrl, listUrl, values);
+        }
+
+        public string[] ListFields(string webUrl, string listUrl)
+        {
+            return server.ListFields(webUrl, listUrl);
+        }
+
+        public string[] Uls()
+        {
+            return server.Uls();
+        }
+
+        public string[] Farm()
+        {
+            return server.Farm();
+        }
+
+        /// <summary>
+        /// Unloads the web application's domain from this side, so no thread of the caller is in
+        /// it and the next host starts only once it is gone; then removes the web root.
+        /// </summary>
+        public void Dispose()
+        {
+            AppDomain.Unload(domain);
+            Directory.Delete(webRoot, true);
+        }
+    }
+
+    /// <summary>The farm and the web application of one part, inside that application's domain.</summary>
+    public sealed class FarmServer : MarshalByRefObject
+    {
+        private readonly Dictionary<string, string> lastPages = new Dictionary<string, string>();
+        private string root;
+        private Uri server;
+
+        public AppDomain Domain
+        {
+            get { return AppDomain.CurrentDomain; }
+        }
+
         public override object InitializeLifetimeService()
         {
             return null;
         }
 
-        private void Load(string webRoot, string farmXmlPath)
+        public void Load(string webRoot, string farmXmlPath)
         {
             root = webRoot;
             FarmLoader.Load(farmXmlPath);
@@ -151,13 +240,6 @@ namespace SPSiteDirectory.Host
             return FarmLoader.RestoreSite(url);
         }
 
-        /// <summary>Stops the web application and removes its web root.</summary>
-        public void Dispose()
-        {
-            HttpRuntime.UnloadAppDomain();
-            Directory.Delete(root, true);
-        }
-
         /// <summary>The list's items, each a field name to text map with its ID.</summary>
         public List<Dictionary<string, string>> ListItems(string webUrl, string listUrl)
         {
@@ -173,6 +255,19 @@ namespace SPSiteDirectory.Host
             }
 
             return items;
+        }
+
+        /// <summary>Adds an item with these field values to the list, as a user would.</summary>
+        public void AddListItem(string webUrl, string listUrl, Dictionary<string, string> values)
+        {
+            SPWeb web = new SPSite(webUrl).OpenWeb();
+            SPListItem item = web.GetList(web.ServerRelativeUrl.TrimEnd('/') + "/" + listUrl).Items.Add();
+            foreach (KeyValuePair<string, string> value in values)
+            {
+                item[value.Key] = value.Value;
+            }
+
+            item.Update();
         }
 
         /// <summary>The field names of a list, or null when the web has no such list.</summary>
