@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading;
 using SPSiteDirectory.Host;
 using Xunit;
 
@@ -90,6 +93,48 @@ namespace SPSiteDirectory.Tests
                 host.RestoreSite(Farm.Server + "/sites/blog");
                 host.RunTimerJobs();
                 Assert.Equal("0", Farm.Listing(host, "Carol's Blog")["SiteMissingCount"]);
+            }
+        }
+
+        [Theory]
+        [InlineData(3)]
+        [InlineData(4)]
+        public void Sites_that_still_answer_over_HTTP_are_not_counted_missing(int part)
+        {
+            using (FarmHost host = StartWithListings(part, 2))
+            using (HttpListener web = new HttpListener())
+            {
+                web.Prefixes.Add(Farm.Server + "/");
+                web.Start();
+                new Thread(() => Answer(web)) { IsBackground = true }.Start();
+                host.DeleteSite(Farm.Server + "/sites/team");
+                host.DeleteSite(Farm.Server + "/sites/blog");
+                host.DeleteSite(Farm.Server + "/sites/archive");
+
+                host.RunTimerJobs();
+
+                Assert.Equal(new[] { "0", "0", "0", "0" }, Farm.Listings(host).Select(l => l["SiteMissingCount"]));
+            }
+        }
+
+        /// <summary>Answers every request with a small page, as a server that still holds the sites would.</summary>
+        private static void Answer(HttpListener web)
+        {
+            byte[] page = Encoding.UTF8.GetBytes("<html><body>A site</body></html>");
+            try
+            {
+                while (true)
+                {
+                    HttpListenerResponse response = web.GetContext().Response;
+                    response.OutputStream.Write(page, 0, page.Length);
+                    response.Close();
+                }
+            }
+            catch (HttpListenerException)
+            {
+            }
+            catch (System.ObjectDisposedException)
+            {
             }
         }
 

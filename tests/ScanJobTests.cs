@@ -78,10 +78,12 @@ namespace SPSiteDirectory.Tests
                 Assert.Equal("2", team["SiteSubWebs"]);
                 Assert.Equal(new[] { @"CONTOSO\alice" }, Farm.Logins(Farm.Listing(host, "Portal")["SiteSecondaryContact"]));
 
-                // The blog has no quota, and its owners group holds a login the farm no longer knows.
+                // The blog has no quota, a custom template, and an owners group holding a login the
+                // farm no longer knows, which leaves its administrator as its only owner.
                 var blog = Farm.Listing(host, "Carol's Blog");
                 Assert.Equal("0", blog["SiteQuotaUsed"]);
-                Assert.Equal("", blog["SiteOwners"]);
+                Assert.Equal("CONTOSOBLOG#0", blog["SiteTemplate"]);
+                Assert.Equal(new[] { @"CONTOSO\carol" }, Farm.Logins(blog["SiteOwners"]));
                 Assert.Contains(host.Uls(), l => l.Contains(@"The user does not exist or is not unique: CONTOSO\leaver"));
                 Assert.Contains(host.Uls(), l => l.EndsWith("ScanJob succeeded on SharePoint - 47613"));
             }
@@ -105,6 +107,25 @@ namespace SPSiteDirectory.Tests
                 host.RunTimerJobs();
 
                 Assert.Equal(new[] { "Portal", "Team Site", "Carol's Blog" }, Farm.Listings(host).Select(l => l["Title"]));
+            }
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(4)]
+        public void A_site_listed_twice_keeps_its_two_listings(int part)
+        {
+            using (FarmHost host = Farm.Start(part))
+            {
+                Farm.ConfigureDirectory(host, part);
+                Farm.Submit(host, Farm.ScanPage, "OKButton", "OK");
+                host.RunTimerJobs();
+                host.AddListItem(Farm.Server, "Lists/SiteListingsInstance", Farm.Form("Title", "Portal", "SiteID", Farm.Listing(host, "Portal")["SiteID"]));
+                int listings = Farm.Listings(host).Count;
+
+                host.RunTimerJobs();
+
+                Assert.Equal(listings, Farm.Listings(host).Count);
             }
         }
 

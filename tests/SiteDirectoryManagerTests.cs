@@ -69,16 +69,37 @@ namespace SPSiteDirectory.Tests
             }
         }
 
-        [Fact]
-        public void A_directory_site_deleted_from_the_farm_shows_not_activated_and_clears_the_settings()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        public void A_directory_site_deleted_from_the_farm_shows_not_activated_and_clears_the_settings(int part)
         {
-            using (FarmHost host = Farm.Start(1))
+            using (FarmHost host = Farm.Start(part))
             {
-                Farm.ConfigureDirectory(host, 1, "/sites/team");
+                Farm.ConfigureDirectory(host, part, "/sites/team");
                 host.DeleteSite(Farm.Server + "/sites/team");
 
+                PageResult page = host.Get(Farm.SiteManager);
+                Assert.Equal(part == 1 ? NotActivated : "", page.Text("SiteDirectoryStatusLabel"));
+                Assert.DoesNotContain(host.Farm(), l => l.Contains("SiteDirectoryURL=http") || l.Contains("IsSiteDirectoryConfigured=True"));
                 Assert.Equal(NotActivated, host.Get(Farm.SiteManager).Text("SiteDirectoryStatusLabel"));
-                Assert.DoesNotContain(host.Farm(), l => l.Contains("SiteDirectoryURL=http"));
+            }
+        }
+
+        [Theory]
+        [InlineData(1)]
+        [InlineData(3)]
+        [InlineData(4)]
+        public void Choosing_another_site_deactivates_the_directory_on_the_first(int part)
+        {
+            using (FarmHost host = Farm.Start(part))
+            {
+                Farm.ConfigureDirectory(host, part);
+                Farm.ConfigureDirectory(host, part, "/sites/team");
+
+                string[] features = host.Farm().Where(l => l.Contains(" on site ") || l.Contains(" on web ")).ToArray();
+                Assert.Equal(part == 1 ? 2 : 1, features.Length);
+                Assert.All(features, l => Assert.EndsWith(Farm.Server + "/sites/team", l));
             }
         }
     }

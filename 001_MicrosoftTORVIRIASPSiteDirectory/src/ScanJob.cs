@@ -36,30 +36,34 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     {
                         using (SPWeb siteDirectoryWeb = siteDirectorySite.OpenWeb(globalSolutionSettings.SiteDirectoryWebGuid))
                         {
-                            // SPSite objects returned by Sites and webs from AllWebs are not
-                            // disposed here.
+                            // SPSite objects returned by Sites and webs from AllWebs are
+                            // disposed once they are processed.
                             foreach (SPSite selectedSite in base.WebApplication.Sites)
                             {
-                                if (scanJobSettings.IncludeSubSites)
+                                using (selectedSite)
                                 {
-                                    foreach (SPWeb selectedWeb in selectedSite.AllWebs)
+                                    if (scanJobSettings.IncludeSubSites)
                                     {
-                                        scanJobHelperMethods.ProcessSiteListing(siteDirectoryWeb, selectedWeb, base.WebApplication);
+                                        foreach (SPWeb selectedWeb in selectedSite.AllWebs)
+                                        {
+                                            using (selectedWeb)
+                                            {
+                                                scanJobHelperMethods.ProcessSiteListing(siteDirectoryWeb, selectedWeb, base.WebApplication);
+                                            }
+                                        }
                                     }
-                                }
 
-                                else
-                                {
-                                    // Disposing RootWeb is needed here, but the site that owns it
-                                    // is not disposed.
-                                    using (SPWeb selectedWeb = selectedSite.RootWeb)
+                                    else
                                     {
-                                        scanJobHelperMethods.ProcessSiteListing(siteDirectoryWeb, selectedWeb, base.WebApplication);
+                                        using (SPWeb selectedWeb = selectedSite.RootWeb)
+                                        {
+                                            scanJobHelperMethods.ProcessSiteListing(siteDirectoryWeb, selectedWeb, base.WebApplication);
+                                        }
                                     }
                                 }
                             }
 
-                            globalMethods.WriteULSEntry(null, TraceSeverity.Medium, "ScanJob succeeded on " + siteDirectorySite.WebApplication.Name.ToString());
+                            globalMethods.WriteULSEntry(null, TraceSeverity.Medium, "ScanJob succeeded on " + base.WebApplication.Name.ToString());
                         }
                     }
                 }          

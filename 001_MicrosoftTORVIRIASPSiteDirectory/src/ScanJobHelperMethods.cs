@@ -225,7 +225,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
                 SPListItemCollection results = siteListingsList.GetItems(query);
 
-                if (results.Count == 1)
+                if (results.Count >= 1)
                 {
                     item = results[0];
                 }
@@ -257,7 +257,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             SPWebTemplateCollection webTemplates = rootWebInSite.Site.GetWebTemplates((uint)SPRegionalSettings.GlobalServerLanguage.LCID);
             SPWebTemplate webTemplateToCreateNewWebFrom = webTemplates[rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString()];
             
-            return webTemplateToCreateNewWebFrom.Title;
+            // A template missing from that collection, such as a custom one, is shown by its name.
+            return webTemplateToCreateNewWebFrom != null ? webTemplateToCreateNewWebFrom.Title : rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString();
         }
 
         /// <summary>
@@ -304,20 +305,30 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
                 if (scanJobSettings.UserSiteCollectionAdministrators)
                 {
-                    // Administrators are added without the duplicate check, so the same login can
-                    // appear twice in the result.
+                    // Administrators get the same duplicate check, so each login appears once.
                     foreach (SPUser siteCollectionAdministrator in rootWebInSite.SiteAdministrators)
                     {
-                        sortList.Add(siteCollectionAdministrator.LoginName);
+                        if (!sortList.Contains(siteCollectionAdministrator.LoginName))
+                        {
+                            sortList.Add(siteCollectionAdministrator.LoginName);
+                        }
                     }
                 }
 
-                // Any EnsureUser failure aborts the loop, and the users added before it are
-                // returned.
+                // A login that EnsureUser cannot resolve is logged and skipped, so the other
+                // owners are still returned.
                 foreach (string temporaryLoginName in sortList)
                 {
-                    SPUser ensureOutput = siteDirectoryWeb.EnsureUser(temporaryLoginName);
-                    users.Add(new SPFieldUserValue(siteDirectoryWeb, ensureOutput.ID, ensureOutput.LoginName));
+                    try
+                    {
+                        SPUser ensureOutput = siteDirectoryWeb.EnsureUser(temporaryLoginName);
+                        users.Add(new SPFieldUserValue(siteDirectoryWeb, ensureOutput.ID, ensureOutput.LoginName));
+                    }
+
+                    catch (Exception ex)
+                    {
+                        globalMethods.WriteULSEntry(ex, TraceSeverity.Unexpected, null);
+                    }
                 }
             }
 
@@ -467,7 +478,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             
             try
             {
-                SPListItem siteListing = GetOrCreateSiteListing(siteDirectoryWeb, webBeingScanned.ID.ToString());
+                SPListItem siteListing = GetOrCreateSiteListing(siteDirectoryWeb, webBeingScanned.ID.ToString().ToUpper());
                 SPList siteListings = siteDirectoryWeb.GetList(globalMethods.GetSiteListingsListURL(siteDirectoryWeb));
 
                 if (!IsSiteExcluded(siteDirectoryWebApplication, webBeingScanned.Url))

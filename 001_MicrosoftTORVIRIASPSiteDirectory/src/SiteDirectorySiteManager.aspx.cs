@@ -64,6 +64,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
             try
             {
+                // Set when the directory site is gone, so the page stays to show the warning.
+                bool siteDirectoryMissing = false;
                 SPSecurity.CodeToRunElevated runAsAdmin = new SPSecurity.CodeToRunElevated(delegate()
                 {
                     if (globalMethods.DoesSiteExist(globalSolutionSettings.SiteDirectoryURL))
@@ -86,6 +88,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     else
                     {
                         ErrorMessageLiteral.Text = GetGlobalResourceObject("SPSiteDirectory2010GlobalResources", "ADMIN_SiteDirectoryManager_CannotDeactivateFeatures").ToString();
+                        siteDirectoryMissing = true;
                     }
                     
                     // Settings are removed even when the site is missing, so the directory is
@@ -96,7 +99,11 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 });
 
                 SPSecurity.RunWithElevatedPrivileges(runAsAdmin);
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, Context);
+
+                if (!siteDirectoryMissing)
+                {
+                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, Context);
+                }
             }
 
             catch (Exception ex)
@@ -123,6 +130,20 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                             {
                                 using (SPWeb selectedWeb = selectedSite.OpenWeb())
                                 {
+                                    // The web that held the directory before loses its features.
+                                    if (globalSolutionSettings.SiteDirectoryWebGuid != selectedWeb.ID && globalMethods.DoesSiteExist(globalSolutionSettings.SiteDirectoryURL))
+                                    {
+                                        using (SPSite previousSite = new SPSite(globalSolutionSettings.SiteDirectorySiteGuid))
+                                        {
+                                            using (SPWeb previousWeb = previousSite.OpenWeb(globalSolutionSettings.SiteDirectoryWebGuid))
+                                            {
+                                                previousWeb.AllowUnsafeUpdates = true;
+                                                previousWeb.Features.Remove(GlobalConstants.AddSiteListingContentTypeFeatureID, true);
+                                                previousWeb.Features.Remove(GlobalConstants.SiteListingsFeatureID, true);
+                                            }
+                                        }
+                                    }
+
                                     // The settings are saved before the features are activated. If
                                     // activation fails, the settings still point at the chosen
                                     // web.
@@ -141,7 +162,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     }
 
                     // Also redirects when no site was selected, leaving the settings unchanged.
-                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, Context);
+                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, Context);
                 }
 
                 else

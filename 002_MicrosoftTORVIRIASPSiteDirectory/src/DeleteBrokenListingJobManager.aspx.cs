@@ -122,7 +122,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 }
                 // Redirect is inside the try, so when a step above fails the page stays and shows
                 // the error text instead.
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, this.Context);
+                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, this.Context);
             }
             catch (Exception ex)
             {
@@ -165,8 +165,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         // without it.
                         myDeleteBrokenListingJobSettings.Update();
                     }
+                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, this.Context);
                 }
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, this.Context);
             }
             catch (Exception ex)
             {

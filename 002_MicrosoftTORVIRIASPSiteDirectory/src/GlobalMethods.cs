@@ -186,17 +186,19 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     settings = new GlobalSolutionSettings(farm.Id.ToString(), parent, Guid.NewGuid());
                     settings.Update();
                 }
-
-                // If Update throws, this reset is skipped and AllowUnsafeUpdates stays true for
-                // the rest of the request.
-                if (SPContext.Current != null)
-                {
-                    SPContext.Current.Web.AllowUnsafeUpdates = false;
-                }
             }
             catch (Exception ex)
             {
                 WriteULSEntry(ex, Microsoft.SharePoint.Administration.TraceSeverity.Unexpected, null);
+            }
+            finally
+            {
+                // Reset even when Update throws, so unsafe updates do not stay allowed for the
+                // rest of the request.
+                if (SPContext.Current != null)
+                {
+                    SPContext.Current.Web.AllowUnsafeUpdates = false;
+                }
             }
 
             // Can be null when the create step failed, since the error is only logged.
@@ -453,8 +455,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             
             try
             {
-                // Disposing RootWeb here also disposes the web owned by the caller's SPSite.
-                using (SPWeb rootWeb = thisSite.RootWeb)
+                // RootWeb belongs to the caller's SPSite, which disposes it, so it is not
+                // disposed here.
+                SPWeb rootWeb = thisSite.RootWeb;
                 {
                     foreach (SPFieldUserValue spUser in uvc)
                     {

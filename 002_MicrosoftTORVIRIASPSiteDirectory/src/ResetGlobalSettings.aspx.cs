@@ -30,7 +30,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 myGlobalMethods.ResetGlobalSolutionSettings(SPFarm.Local);
                 // Redirect is only reached when the reset succeeds, because a failure jumps to the
                 // catch first.
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, this.Context);
+                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, this.Context);
             }
             catch (Exception ex)
             {

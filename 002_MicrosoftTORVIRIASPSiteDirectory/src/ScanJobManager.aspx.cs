@@ -118,7 +118,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
                 // This redirect also runs when the job was never configured, so Disable always
                 // leaves the page unless an exception occurs.
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, Context);
+                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, Context);
             }
             catch (Exception ex)
             {
@@ -166,7 +166,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     }
                     // This redirect runs when the page is valid even if no web application is
                     // selected, in which case nothing is saved.
-                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, Context);
+                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, Context);
                 }
                 else
                 {

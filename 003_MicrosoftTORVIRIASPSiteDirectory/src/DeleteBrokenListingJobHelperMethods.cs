@@ -37,6 +37,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     // Any successful response counts as existing. Exceptions other than
                     // WebException propagate to the caller.
                     System.Net.WebResponse resp = req.GetResponse();
+                    // Closing the response frees its connection for the next check.
+                    resp.Close();
                     returnValue = true;
                 }
                 catch (System.Net.WebException)

@@ -118,8 +118,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     global.DeactivateFeatureInWebApp(WebAppSelector.CurrentItem, GlobalConstants.ScanJobFeatureID);
                     jobSettings.Delete();
                 }
-                // Redirect ends the response, so no code after this line runs on success.
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.Trusted, Context);
+                // DoNotEndResponse stops the redirect from raising ThreadAbortException, which the
+                // catch below would otherwise log as an error.
+                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEndResponse, Context);
             }
             catch (Exception ex)
             {
@@ -165,7 +166,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     }
                     // This redirect also runs when no web application is selected, in which case
                     // nothing has been saved.
-                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.Trusted, Context);
+                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEndResponse, Context);
                 }
                 else
                 {

@@ -30,25 +30,21 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             {
                 if (solutionSettings.IsSiteDirectoryConfigured)
                 {
-                    // The site is opened by Guid but existence is checked by the saved URI; if the
-                    // site collection was moved, these two can disagree.
+                    // The site is opened by Guid, so a site collection whose URL changed is still
+                    // found; a deleted one throws FileNotFoundException, and the catch below
+                    // deletes the settings while the status label keeps its default text.
                     using (SPSite site = new SPSite(solutionSettings.SiteDirectoryGuid))
                     {
-                        // If the saved URI no longer exists, the settings are deleted and the
-                        // status label keeps its default text for this request.
-                        if (SPSite.Exists(solutionSettings.SiteDirectoryURI))
-                        {
-                            SiteDirectoryStatusLabel.Text = SPUtility.GetLocalizedString("$Resources:SiteDirectoryActivated", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + "<A href='" + site.Url.ToString() + "'>" + site.Url.ToString() + "</A>";
-                        }
-                        else
-                        {
-                            //Delete the object anyway, as the site no longer exists
-                            solutionSettings.Delete();
-                        }
+                        SiteDirectoryStatusLabel.Text = SPUtility.GetLocalizedString("$Resources:SiteDirectoryActivated", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + "<A href='" + site.Url.ToString() + "'>" + site.Url.ToString() + "</A>";
                     }
                 }
                 else
                     SiteDirectoryStatusLabel.Text = SPUtility.GetLocalizedString("$Resources:SiteDirectoryNotActivated", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                //Delete the object anyway, as the site no longer exists
+                solutionSettings.Delete();
             }
             catch (Exception exception)
             {
@@ -121,7 +117,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         solutionSettings.Delete();
                     }
                 }
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, this.Context);
+                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, this.Context);
             }
             catch (Exception exception)
             {
@@ -148,6 +144,14 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         {
                             //Activate the featurdefinition on the selected site (including duplicate activations)
                             site.Features.Add(GlobalConstants.SiteListingsFeatureID, true);
+                            //Deactivate the previous one, when another site collection held it
+                            if (solutionSettings.IsSiteDirectoryConfigured && solutionSettings.SiteDirectoryGuid != site.ID)
+                            {
+                                using (SPSite previousSite = new SPSite(solutionSettings.SiteDirectoryGuid))
+                                {
+                                    previousSite.Features.Remove(GlobalConstants.SiteListingsFeatureID, true);
+                                }
+                            }
                             //Save to the SettingsList
                             solutionSettings.SiteDirectoryGuid = site.ID;
                             // These values are written only after Features.Add succeeds, so a
@@ -161,7 +165,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     }
                     // This redirect also runs when no web application is selected, so the page can
                     // be left without anything being saved.
-                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl, this.Context);
+                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.Trusted | SPRedirectFlags.DoNotEncodeUrl | SPRedirectFlags.DoNotEndResponse, this.Context);
                 }
                 else
                     ErrorMessageLiteral.Text = SPUtility.GetLocalizedString("$Resources:InvalidPageControls", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode);

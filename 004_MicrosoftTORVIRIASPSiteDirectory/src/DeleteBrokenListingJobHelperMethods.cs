@@ -26,6 +26,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     // Getting any response at all counts as success; the status and body are not
                     // checked.
                     WebResponse resp = req.GetResponse();
+                    // Closing the response frees its connection for the next check.
+                    resp.Close();
                     siteExists = true;
                 }
                 catch (WebException)

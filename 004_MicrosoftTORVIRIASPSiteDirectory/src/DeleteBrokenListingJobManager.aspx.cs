@@ -119,7 +119,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
                 // Reached only without an exception; a failure stays on the page showing the
                 // error.
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.UseSource, Context);
+                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.UseSource | SPRedirectFlags.DoNotEndResponse, Context);
             }
             catch (Exception ex)
             {
@@ -145,7 +145,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             {
                 SPWebApplication WebApp = gm.GetSiteDirectoryWebApplication();
 
-                // Invalid input skips the save but still redirects below.
+                // Invalid input skips the save and the redirect, so the page shows why.
                 if (Page.IsValid)
                 {                    
                     // Deactivating first removes any existing job, so saving again replaces the
@@ -170,9 +170,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     // Saved so OnLoad can find this job definition to show its schedule.
                     jobSettings.JobDefinitionGUID = WebAppJob.Id;
                     jobSettings.Update();
-                }
 
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.UseSource, Context);
+                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.UseSource | SPRedirectFlags.DoNotEndResponse, Context);
+                }
             }
             catch (Exception ex)
             {

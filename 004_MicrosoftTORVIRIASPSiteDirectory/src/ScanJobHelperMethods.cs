@@ -162,9 +162,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     query.Query = "<Where><Eq><FieldRef Name='SiteID'/><Value Type='Text'>" + System.Security.SecurityElement.Escape(webGUID) + "</Value></Eq></Where>";
                     SPListItemCollection webIndexItems = sdrList.GetItems(query);
 
-                    // When more than one listing shares the SiteID none is reused, and a new item
-                    // is added below.
-                    if (webIndexItems.Count == 1)
+                    // When more than one listing shares the SiteID the first is reused, so no new
+                    // item is added below.
+                    if (webIndexItems.Count >= 1)
                     {
                         listItem = webIndexItems[0];
                     }
@@ -198,9 +198,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             // language.
             SPWebTemplateCollection webTemplateCollectionFromWeb = rootWebInSite.Site.GetWebTemplates(GlobalConstants.LanguageCode);
             // Templates are keyed as "name#configuration", e.g. STS#0; a missing key gives null,
-            // so reading Title throws.
+            // and the template is then shown by that key.
             SPWebTemplate webTemplateFromSpecific = webTemplateCollectionFromWeb[rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString()];
-            return webTemplateFromSpecific.Title;
+            return webTemplateFromSpecific != null ? webTemplateFromSpecific.Title : rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString();
         }
 
         /// <summary>
@@ -272,11 +272,12 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 //for example an Admin security group for the farm.
                 if (settingsD.UserSiteCollectionAdministrators)
                 {
-                    // Administrators are added without a duplicate check, so a user matched above
-                    // can appear twice.
+                    // Administrators get the same duplicate check, so a user matched above is
+                    // listed once.
                     foreach (SPUser siteAdmin in rootWebInSite.SiteAdministrators)
                     {
-                        userCodeList.Add(siteAdmin.LoginName);
+                        if (!userCodeList.Contains(siteAdmin.LoginName))
+                            userCodeList.Add(siteAdmin.LoginName);
                     }
 
                 }
@@ -291,10 +292,17 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         {
                             foreach (string siteUser in userCodeList)
                             {
-                                // A single login that cannot be resolved throws and ends the loop,
-                                // so owners after it are missing from the result.
-                                SPUser siteOwner = siteWeb.EnsureUser(siteUser);
-                                userValueCollection.Add(new SPFieldUserValue(siteWeb, siteOwner.ID, siteOwner.LoginName));
+                                // A single login that cannot be resolved is logged and skipped,
+                                // so the owners after it are still in the result.
+                                try
+                                {
+                                    SPUser siteOwner = siteWeb.EnsureUser(siteUser);
+                                    userValueCollection.Add(new SPFieldUserValue(siteWeb, siteOwner.ID, siteOwner.LoginName));
+                                }
+                                catch (Exception ex)
+                                {
+                                    gm.WriteULSEntry(ex, TraceSeverity.Unexpected, null);
+                                }
                             }
                         }
                     }

@@ -112,7 +112,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     settings.Delete();
                 }
 
-                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.UseSource, Context);
+                SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.UseSource | SPRedirectFlags.DoNotEndResponse, Context);
             }
             catch (Exception ex)
             {
@@ -162,7 +162,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
                     // The redirect also happens when no web application is selected, without
                     // saving anything.
-                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.UseSource, Context);
+                    SPUtility.Redirect(GlobalConstants.CentralAdminRedirectURL, SPRedirectFlags.RelativeToLayoutsPage | SPRedirectFlags.UseSource | SPRedirectFlags.DoNotEndResponse, Context);
                 }
                 else
                 {

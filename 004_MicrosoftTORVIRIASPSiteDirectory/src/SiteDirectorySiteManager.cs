@@ -146,6 +146,23 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                             // The feature is activated before the settings are saved, so a failed
                             // activation leaves the previous configuration in place.
                             s.Features.Add(GlobalConstants.SiteListingsFeatureID, true);
+
+                            // The site collection that held the directory before loses the feature;
+                            // one that was deleted since has nothing to lose.
+                            if (globalSettings.IsSiteDirectoryConfigured && globalSettings.SiteDirectoryGuid != s.ID)
+                            {
+                                try
+                                {
+                                    using (SPSite previous = new SPSite(globalSettings.SiteDirectoryGuid))
+                                    {
+                                        previous.Features.Remove(GlobalConstants.SiteListingsFeatureID, true);
+                                    }
+                                }
+                                catch (System.IO.FileNotFoundException)
+                                {
+                                }
+                            }
+
                             globalSettings.SiteDirectoryGuid = s.ID;
                             globalSettings.IsSiteDirectoryConfigured = true;
                             globalSettings.Update();

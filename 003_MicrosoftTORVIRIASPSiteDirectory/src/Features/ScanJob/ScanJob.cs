@@ -19,7 +19,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
         }
 
         public ScanJob(SPWebApplication webApp)
-           : base(GlobalConstants.ScanJobName, webApp, null, SPJobLockType.ContentDatabase)
+           : base(GlobalConstants.ScanJobName, webApp, null, SPJobLockType.Job)
         {
             Title = GlobalConstants.ScanJobName;
         }
@@ -47,16 +47,17 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
                         {
                             SPList siteListings = siteDirectoryWeb.GetList(
                                 global.GetSiteListingsListURL(siteDirectoryWeb));
-                            // Site collections in the web application are not disposed in this
-                            // loop, only their root webs are.
+                            // Site collections in the web application and their root webs are
+                            // disposed once they are processed.
                             foreach (SPSite siteCollection in WebApplication.Sites)
                             {
+                                using (siteCollection)
                                 using (SPWeb siteCollectionWeb = siteCollection.RootWeb)
                                 {
                                     // An entry is created or fetched before the exclusion check,
                                     // so excluded sites are briefly listed before being recycled.
                                     SPListItem siteListing = helper.GetOrCreateSiteListing(
-                                        siteDirectoryWeb, siteCollectionWeb.ID.ToString());
+                                        siteDirectoryWeb, siteCollectionWeb.ID.ToString().ToUpper());
                                     if (!helper.IsSiteExcluded(WebApplication, siteCollectionWeb.Url))
                                     {
                                         global.LockUpdateListItem(siteListings, siteListing.ID,
@@ -73,7 +74,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
                             global.WriteULSEntry(null, TraceSeverity.Medium, SPUtility.GetLocalizedString(
                                 "$Resources:ScanJobSuccess",
                                 "Microsoft.MCSUK.SPSiteDirectory2010.MessageText",
-                                GlobalConstants.LanguageCode) + siteDirectory.WebApplication.Name.ToString());
+                                GlobalConstants.LanguageCode) + WebApplication.Name.ToString());
                         }
                     }
                 }

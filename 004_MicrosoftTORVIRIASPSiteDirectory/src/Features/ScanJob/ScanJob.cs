@@ -43,7 +43,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
                         {
                             // The listing is fetched or created before the exclusion check, so
                             // excluded sites also get an item, which is then recycled below.
-                            SPListItem lsitItem = helperMethodsInstance.GetOrCreateSiteListing(s.RootWeb.ID.ToString());
+                            SPListItem lsitItem = helperMethodsInstance.GetOrCreateSiteListing(s.RootWeb.ID.ToString().ToUpper());
 
                             if (!helperMethodsInstance.IsSiteExcluded(this.WebApplication, rootWeb.Url))
                             {
@@ -77,7 +77,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
 
                 // Logged only after all sites are processed; any exception stops the walk, and
                 // later sites are not processed in this run.
-                globalMethodsInstance.WriteULSEntry(null, TraceSeverity.Medium, SPUtility.GetLocalizedString("$Resources:ScanJobSuccess", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + globalMethodsInstance.GetSiteDirectoryWebApplication().Name.ToString());
+                globalMethodsInstance.WriteULSEntry(null, TraceSeverity.Medium, SPUtility.GetLocalizedString("$Resources:ScanJobSuccess", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + this.WebApplication.Name.ToString());
             }
             catch (Exception ex)
             {
