@@ -255,10 +255,11 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         public string GetWebTemplateTitle(SPWeb rootWebInSite)
         {
             SPWebTemplateCollection webTemplates = rootWebInSite.Site.GetWebTemplates((uint)SPRegionalSettings.GlobalServerLanguage.LCID);
-            SPWebTemplate webTemplateToCreateNewWebFrom = webTemplates[rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString()];
+            string webTemplateName = rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString();
+            SPWebTemplate webTemplateToCreateNewWebFrom = webTemplates[webTemplateName];
             
             // A template missing from that collection, such as a custom one, is shown by its name.
-            return webTemplateToCreateNewWebFrom != null ? webTemplateToCreateNewWebFrom.Title : rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString();
+            return webTemplateToCreateNewWebFrom != null ? webTemplateToCreateNewWebFrom.Title : webTemplateName;
         }
 
         /// <summary>

@@ -199,8 +199,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             SPWebTemplateCollection webTemplateCollectionFromWeb = rootWebInSite.Site.GetWebTemplates(GlobalConstants.LanguageCode);
             // Templates are keyed as "name#configuration", e.g. STS#0; a missing key gives null,
             // and the template is then shown by that key.
-            SPWebTemplate webTemplateFromSpecific = webTemplateCollectionFromWeb[rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString()];
-            return webTemplateFromSpecific != null ? webTemplateFromSpecific.Title : rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString();
+            string webTemplateName = rootWebInSite.WebTemplate + "#" + rootWebInSite.Configuration.ToString();
+            SPWebTemplate webTemplateFromSpecific = webTemplateCollectionFromWeb[webTemplateName];
+            return webTemplateFromSpecific != null ? webTemplateFromSpecific.Title : webTemplateName;
         }
 
         /// <summary>
