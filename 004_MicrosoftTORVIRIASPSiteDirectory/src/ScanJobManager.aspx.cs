@@ -106,7 +106,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 {
                     // Deactivating the feature is what removes the scan job's timer definition for
                     // this web application.
-                    gm.DeactivateFeatureInWebApp(WebAppSelector.CurrentItem, new Guid("53254bb4-e750-446d-a1df-e4738320a6e5"));
+                    gm.DeactivateFeatureInWebApp(WebAppSelector.CurrentItem, GlobalConstants.ScanJobFeatureID);
                     // Settings are deleted after the feature, so a failed deactivation leaves them
                     // in place for another try.
                     settings.Delete();
@@ -140,7 +140,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         // Deactivating first removes any existing job, so saving again replaces the
                         // schedule rather than adding a second job with the same name.
                         gm.DeactivateFeatureInWebApp(WebAppSelector.CurrentItem, GlobalConstants.ScanJobFeatureID);
-                        WebAppSelector.CurrentItem.Features.Add(new Guid("53254bb4-e750-446d-a1df-e4738320a6e5"), true);
+                        WebAppSelector.CurrentItem.Features.Add(GlobalConstants.ScanJobFeatureID, true);
 
                         // Scheduled after the feature is activated so the job belongs to an active
                         // feature.
