@@ -446,11 +446,11 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 {
                     string[] siteExclusions = Regex.Split(scanJobSettings.ExclusionURLs, "\r\n");
 
-                    foreach (string siteURLs in siteExclusions)
+                    foreach (string exclusionURL in siteExclusions)
                     {
-                        string temporaryEncodeSpaces = siteURLs.Replace("%20", " ");
+                        string decodedExclusionURL = exclusionURL.Replace("%20", " ");
                         
-                        if (temporaryEncodeSpaces == siteURL)
+                        if (decodedExclusionURL == siteURL)
                         {
                             exclude = true;
                             break;

@@ -42,11 +42,11 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 {
                     // Remove with force true also removes the feature when its definition cannot
                     // be found.
-                    foreach (SPWebApplication spWebApapp in SPWebService.ContentService.WebApplications)
+                    foreach (SPWebApplication webApp in SPWebService.ContentService.WebApplications)
                     {
-                        sourceSiteFeature = spWebApapp.Features[featureID];
+                        sourceSiteFeature = webApp.Features[featureID];
                         if (sourceSiteFeature != null)
-                            spWebApapp.Features.Remove(featureID, true);
+                            webApp.Features.Remove(featureID, true);
                     }
                 }
             }

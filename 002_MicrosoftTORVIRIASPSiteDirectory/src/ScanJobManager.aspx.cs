@@ -49,26 +49,26 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         // The feature being present on the selected web application is the only
                         // test for whether the job is on. If the feature is absent, the form keeps
                         // its current values and only the status text changes.
-                        SPFeature LMFeature = WebAppSelector.CurrentItem.Features[GlobalConstants.ScanJobFeatureID];
-                        if (LMFeature != null)
+                        SPFeature scanJobFeature = WebAppSelector.CurrentItem.Features[GlobalConstants.ScanJobFeatureID];
+                        if (scanJobFeature != null)
                         {
                             WebAppStatus.Text = HttpContext.GetGlobalResourceObject("SPSiteDirectory2010GlobalResources", "Code_ScanJob_JobActivated").ToString();
-                            ScanJobSettings ST = GM.GetOrCreateScanJobSettings(WebAppSelector.CurrentItem);
+                            ScanJobSettings scanJobSettings = GM.GetOrCreateScanJobSettings(WebAppSelector.CurrentItem);
 
                             // The schedule is read from the job whose id was stored in the
                             // settings when the job was last enabled. If that job definition no
                             // longer exists, the indexer yields null and the property access
                             // throws, so the page shows the generic error text instead of the
                             // form.
-                            JobSchedule.Schedule = WebAppSelector.CurrentItem.JobDefinitions[ST.JobDefinitionGUID].Schedule;
-                            UseSiteOwnersGroup.Checked = ST.UseSiteOwnersGroup;
-                            UseManageWebPermission.Checked = ST.UseManageWebPermission;
-                            UseSiteCollectionAdministrators.Checked = ST.UserSiteCollectionAdministrators;
-                            ExclusionURLs.Text = ST.ExclusionURLs;
-                            UseSiteLogo.Checked = ST.UseSiteLogo;
-                            IncludeSubSites.Checked = ST.IncludeSubSites;
-                            EnsureLogo.Checked = ST.EnsureSiteLogo;
-                            DefaultLogoURL.Text = ST.DefaultLogoURL;
+                            JobSchedule.Schedule = WebAppSelector.CurrentItem.JobDefinitions[scanJobSettings.JobDefinitionGUID].Schedule;
+                            UseSiteOwnersGroup.Checked = scanJobSettings.UseSiteOwnersGroup;
+                            UseManageWebPermission.Checked = scanJobSettings.UseManageWebPermission;
+                            UseSiteCollectionAdministrators.Checked = scanJobSettings.UserSiteCollectionAdministrators;
+                            ExclusionURLs.Text = scanJobSettings.ExclusionURLs;
+                            UseSiteLogo.Checked = scanJobSettings.UseSiteLogo;
+                            IncludeSubSites.Checked = scanJobSettings.IncludeSubSites;
+                            EnsureLogo.Checked = scanJobSettings.EnsureSiteLogo;
+                            DefaultLogoURL.Text = scanJobSettings.DefaultLogoURL;
 
                         }
                         else
@@ -103,16 +103,16 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             {
                 // This may create settings for a web application that has none. When the job is
                 // not configured, nothing else happens before the redirect.
-                ScanJobSettings ST = GM.GetOrCreateScanJobSettings(WebAppSelector.CurrentItem);
-                if (ST != null)
+                ScanJobSettings scanJobSettings = GM.GetOrCreateScanJobSettings(WebAppSelector.CurrentItem);
+                if (scanJobSettings != null)
                 {
-                    if (ST.IsScanJobConfigured)
+                    if (scanJobSettings.IsScanJobConfigured)
                     {
                         // The feature is deactivated before the settings are deleted. If
                         // deactivation throws, the settings survive and the page shows the generic
                         // error, so the click can be retried.
                         GM.DeactivateFeatureInWebApp(WebAppSelector.CurrentItem, GlobalConstants.ScanJobFeatureID);
-                        ST.Delete();
+                        scanJobSettings.Delete();
                     }
                 }
 
@@ -146,23 +146,23 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         // The feature is reactivated before the settings are saved so that the
                         // returned job id can be stored. The stored id is what later loads of this
                         // page use to find the job's schedule.
-                        Guid JobgUID = GM.ReActivateFeatureInWebApp(WebAppSelector.CurrentItem, GlobalConstants.ScanJobFeatureID, GlobalConstants.ScanJobName, JobSchedule.Schedule);
+                        Guid jobDefinitionGUID = GM.ReActivateFeatureInWebApp(WebAppSelector.CurrentItem, GlobalConstants.ScanJobFeatureID, GlobalConstants.ScanJobName, JobSchedule.Schedule);
 
-                        ScanJobSettings ST = GM.GetOrCreateScanJobSettings(WebAppSelector.CurrentItem);
-                        ST.UseSiteOwnersGroup = UseSiteOwnersGroup.Checked;
-                        ST.UseManageWebPermission = UseManageWebPermission.Checked;
-                        ST.UserSiteCollectionAdministrators = UseSiteCollectionAdministrators.Checked;
+                        ScanJobSettings scanJobSettings = GM.GetOrCreateScanJobSettings(WebAppSelector.CurrentItem);
+                        scanJobSettings.UseSiteOwnersGroup = UseSiteOwnersGroup.Checked;
+                        scanJobSettings.UseManageWebPermission = UseManageWebPermission.Checked;
+                        scanJobSettings.UserSiteCollectionAdministrators = UseSiteCollectionAdministrators.Checked;
                         // This flag is what lets the Disable button deactivate the feature and
                         // delete these settings. Settings saved without it would make Disable a
                         // no-op.
-                        ST.IsScanJobConfigured = true;
-                        ST.JobDefinitionGUID = JobgUID;
-                        ST.ExclusionURLs = ExclusionURLs.Text;
-                        ST.UseSiteLogo = UseSiteLogo.Checked;
-                        ST.IncludeSubSites = IncludeSubSites.Checked;
-                        ST.EnsureSiteLogo = EnsureLogo.Checked;
-                        ST.DefaultLogoURL = DefaultLogoURL.Text;
-                        ST.Update();
+                        scanJobSettings.IsScanJobConfigured = true;
+                        scanJobSettings.JobDefinitionGUID = jobDefinitionGUID;
+                        scanJobSettings.ExclusionURLs = ExclusionURLs.Text;
+                        scanJobSettings.UseSiteLogo = UseSiteLogo.Checked;
+                        scanJobSettings.IncludeSubSites = IncludeSubSites.Checked;
+                        scanJobSettings.EnsureSiteLogo = EnsureLogo.Checked;
+                        scanJobSettings.DefaultLogoURL = DefaultLogoURL.Text;
+                        scanJobSettings.Update();
                     }
                     // This redirect runs when the page is valid even if no web application is
                     // selected, in which case nothing is saved.

@@ -198,8 +198,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         // The item is recycled, not deleted outright, so it can still be restored
                         // from the recycle bin.
                         SPList siteListingsListInstance = s.RootWeb.GetList(GetSiteListingsListURL());
-                        SPListItem lsitItem = siteListingsListInstance.Items.GetItemById(listItemID);
-                        lsitItem.Recycle();
+                        SPListItem listItem = siteListingsListInstance.Items.GetItemById(listItemID);
+                        listItem.Recycle();
                     }
                 }
             }
@@ -233,21 +233,21 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                             {
                                 // The item is fetched again on each attempt so that a retry works
                                 // from the latest saved version and not the one that conflicted.
-                                SPListItem lsitItem = siteListingsListInstance.Items.GetItemById(listItemID);
+                                SPListItem listItem = siteListingsListInstance.Items.GetItemById(listItemID);
 
                                 foreach (DictionaryEntry dictEntry in fieldsToUpdate)
                                 {
                                     // Keys with no matching field or with a null value are
                                     // skipped, so a null never clears an existing column.
-                                    if (lsitItem.Fields.ContainsField(dictEntry.Key.ToString()) && dictEntry.Value != null)
+                                    if (listItem.Fields.ContainsField(dictEntry.Key.ToString()) && dictEntry.Value != null)
                                     {
-                                        lsitItem[dictEntry.Key.ToString()] = dictEntry.Value;
+                                        listItem[dictEntry.Key.ToString()] = dictEntry.Value;
                                     }
                                 }
 
                                 // SystemUpdate(false) saves without changing Modified, Editor or
                                 // the version count.
-                                lsitItem.SystemUpdate(false);
+                                listItem.SystemUpdate(false);
                                 updateSuccess = true;
                             }
                             catch (SPException spex)

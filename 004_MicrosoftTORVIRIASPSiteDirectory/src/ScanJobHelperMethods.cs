@@ -231,16 +231,16 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             {
                 // Settings are read by the web application's ID as name; if they were never saved,
                 // this is null and the whole owner list comes back empty.
-                ScanJobSettings settingsD = webApplication.GetChild<ScanJobSettings>(webApplication.Id.ToString());
+                ScanJobSettings scanJobSettings = webApplication.GetChild<ScanJobSettings>(webApplication.Id.ToString());
 
                 IList<string> userCodeList = new List<string>();
                 // AllUsers is only walked when one of the two per-user options is on, since it can
                 // be large.
-                if (settingsD.UseManageWebPermission || settingsD.UseSiteOwnersGroup)
+                if (scanJobSettings.UseManageWebPermission || scanJobSettings.UseSiteOwnersGroup)
                 {
                     foreach (SPUser user in rootWebInSite.AllUsers)
                     {
-                        if (settingsD.UseManageWebPermission)
+                        if (scanJobSettings.UseManageWebPermission)
                         {
                             //This can give false positives if 'anonymous' access is enabled.
                             if (rootWebInSite.DoesUserHavePermissions(user.LoginName, SPBasePermissions.ManageWeb))
@@ -253,7 +253,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                         }
 
                         //This uses a naive string match on group names containing 'Owners', which depends on the site's language.
-                        if (settingsD.UseSiteOwnersGroup)
+                        if (scanJobSettings.UseSiteOwnersGroup)
                         {
                             // The login is added at most once even if the user is in several
                             // groups whose names contain "Owners".
@@ -271,7 +271,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 //These are usually either stored in the
                 //site user information list, or are added as part of a direct AD group
                 //for example an Admin security group for the farm.
-                if (settingsD.UserSiteCollectionAdministrators)
+                if (scanJobSettings.UserSiteCollectionAdministrators)
                 {
                     // Administrators get the same duplicate check, so a user matched above is
                     // listed once.

@@ -51,9 +51,9 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 {
                     // A null feature means the scan job is not active on the selected web
                     // application.
-                    SPFeature currentFEW = WebAppSelector.CurrentItem.Features[GlobalConstants.ScanJobFeatureID];
+                    SPFeature scanJobFeature = WebAppSelector.CurrentItem.Features[GlobalConstants.ScanJobFeatureID];
 
-                    if (currentFEW != null)
+                    if (scanJobFeature != null)
                     {
                         WebAppStatus.Text = SPUtility.GetLocalizedString("$Resources:ScanJobActivatedOnWebApplication", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode);
                         // This can create a settings object for a web application that has none.

@@ -118,7 +118,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.DeleteBrokenListingJob
             {
                 // Read per run so a threshold changed on the administration page takes effect on
                 // the next scan without recreating the job.
-                DeleteBrokenListingJobSettings dplsettings = gm.GetOrCreateDeleteListingJobSettings(base.WebApplication);
+                DeleteBrokenListingJobSettings jobSettings = gm.GetOrCreateDeleteListingJobSettings(base.WebApplication);
                 //Key Helper Class - proivides additional functions such as up to date formula's and obtaining Owners, etc
                 DeleteBrokenListingJobHelperMethods hm = new DeleteBrokenListingJobHelperMethods();
                 //Site Directory URL - typically the root web of the webapp hosting the 'Site Directory Portal'
@@ -160,7 +160,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.DeleteBrokenListingJob
                                     int iMissingCount = Convert.ToInt32(Convert.ToInt32(siteListingItem["SiteMissingCount"]) + 1);
 
                                     //after this many iterations we will assume the content authors have decommission the site - and will remove from the site directory
-                                    if (iMissingCount >= dplsettings.DeleteBrokenListingNumberScans)
+                                    if (iMissingCount >= jobSettings.DeleteBrokenListingNumberScans)
                                     {
                                         // Deletion goes through GlobalMethods by item ID rather
                                         // than through this item object.

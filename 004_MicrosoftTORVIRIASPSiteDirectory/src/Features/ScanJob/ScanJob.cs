@@ -43,7 +43,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
                         {
                             // The listing is fetched or created before the exclusion check, so
                             // excluded sites also get an item, which is then recycled below.
-                            SPListItem lsitItem = helperMethodsInstance.GetOrCreateSiteListing(s.RootWeb.ID.ToString().ToUpper());
+                            SPListItem listItem = helperMethodsInstance.GetOrCreateSiteListing(s.RootWeb.ID.ToString().ToUpper());
 
                             if (!helperMethodsInstance.IsSiteExcluded(this.WebApplication, rootWeb.Url))
                             {
@@ -65,11 +65,11 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
                                 fieldsToUpdate.Add("SiteHits", s.Usage.Hits);
                                 fieldsToUpdate.Add("SiteQuotaUsed", helperMethodsInstance.GetPercentageOfQuotaUsed(s));
                                 helperMethodsInstance.GetPercentageOfQuotaUsed(s);
-                                globalMethodsInstance.LockUpdateListItem(lsitItem.ID, fieldsToUpdate);
+                                globalMethodsInstance.LockUpdateListItem(listItem.ID, fieldsToUpdate);
                             }
                             else
                             {
-                                globalMethodsInstance.DeleteSiteListingItem(lsitItem.ID);
+                                globalMethodsInstance.DeleteSiteListingItem(listItem.ID);
                             }
                         }
                     }
