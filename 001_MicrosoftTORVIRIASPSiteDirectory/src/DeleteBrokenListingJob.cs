@@ -55,7 +55,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                                     {
                                         // A null or missing count converts to 0, so a first miss
                                         // gives 1.
-                                        int updatedScanValue = Convert.ToInt32(Convert.ToInt32(currentSiteListing["SiteMissingCount"]) + 1);
+                                        int updatedScanValue = Convert.ToInt32(currentSiteListing["SiteMissingCount"]) + 1;
                                         
                                         // For example, with a threshold of 3, deletion happens on
                                         // the third consecutive missing run.
@@ -84,7 +84,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     }
                 }
 
-                globalMethods.WriteULSEntry(null, TraceSeverity.Medium, "DeleteBrokenListingsJob succeeded on " + base.WebApplication.Name.ToString());
+                globalMethods.WriteULSEntry(null, TraceSeverity.Medium, "DeleteBrokenListingsJob succeeded on " + base.WebApplication.Name);
             }
 
             catch (Exception ex)

@@ -63,7 +63,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                                 }
                             }
 
-                            globalMethods.WriteULSEntry(null, TraceSeverity.Medium, "ScanJob succeeded on " + base.WebApplication.Name.ToString());
+                            globalMethods.WriteULSEntry(null, TraceSeverity.Medium, "ScanJob succeeded on " + base.WebApplication.Name);
                         }
                     }
                 }          

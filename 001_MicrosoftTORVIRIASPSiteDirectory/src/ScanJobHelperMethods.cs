@@ -106,7 +106,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         /// <returns></returns>
         public decimal ConvertBytesToMegabytes(long bytes)
         {
-            return Math.Round((decimal)((decimal)bytes / 1048576));
+            return Math.Round((decimal)bytes / 1048576);
         }
 
         /// <summary>
@@ -131,7 +131,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                 {   
                     // For example, 300 MB used of a 1000 MB quota gives 30. The value can exceed
                     // 100 if usage passes the quota.
-                    quotaUsed = Math.Round((decimal)(usedSpace / maximumLevel * 100));
+                    quotaUsed = Math.Round(usedSpace / maximumLevel * 100);
                 }
             }
 
@@ -372,8 +372,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                                 // The indexers throw if the logo walk left the dictionary empty.
                                 // The catch then returns an empty value.
                                 Dictionary<string, string> siteLogo = GetNearestSiteLogo(webInSite, new Dictionary<string, string>(), scanJobSettings);
-                                siteImage.Description = siteLogo["Description"].ToString();
-                                siteImage.Url = siteLogo["Url"].ToString();
+                                siteImage.Description = siteLogo["Description"];
+                                siteImage.Url = siteLogo["Url"];
                             }
                             else
                             {

@@ -78,7 +78,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                                     {
                                         // A null SiteMissingCount converts to 0, so the first miss
                                         // stores 1.
-                                        int missingCount = Convert.ToInt32(Convert.ToInt32(li["SiteMissingCount"]) + 1);
+                                        int missingCount = Convert.ToInt32(li["SiteMissingCount"]) + 1;
 
                                         // With DeleteBrokenListingNumberScans at 3, a listing is
                                         // recycled on the third consecutive miss; at 0 or 1 it is
@@ -108,7 +108,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
                 // Written after the loop even when the directory was absent; per item failures are
                 // logged inside the helpers and do not reach the catch.
-                g.WriteULSEntry(null, Microsoft.SharePoint.Administration.TraceSeverity.Medium, "DeleteBrokenListingsJob succeeded on " + this.WebApplication.Name.ToString());
+                g.WriteULSEntry(null, Microsoft.SharePoint.Administration.TraceSeverity.Medium, "DeleteBrokenListingsJob succeeded on " + this.WebApplication.Name);
             }
             catch (Exception ex)
             {

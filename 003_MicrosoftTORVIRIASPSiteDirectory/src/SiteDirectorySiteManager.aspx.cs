@@ -35,7 +35,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     // deletes the settings while the status label keeps its default text.
                     using (SPSite site = new SPSite(solutionSettings.SiteDirectoryGuid))
                     {
-                        SiteDirectoryStatusLabel.Text = SPUtility.GetLocalizedString("$Resources:SiteDirectoryActivated", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + "<A href='" + site.Url.ToString() + "'>" + site.Url.ToString() + "</A>";
+                        SiteDirectoryStatusLabel.Text = SPUtility.GetLocalizedString("$Resources:SiteDirectoryActivated", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + "<A href='" + site.Url + "'>" + site.Url + "</A>";
                     }
                 }
                 else

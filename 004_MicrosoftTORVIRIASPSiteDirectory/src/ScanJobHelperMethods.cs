@@ -28,7 +28,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         {
             // Divides by 1048576 (1024 × 1024) and rounds to a whole number, e.g. 5,767,168 bytes
             // gives 5.5, which rounds to 6 (Math.Round rounds halves to even).
-            return Math.Round(Decimal.Divide((Decimal)bytes, new Decimal(1048576)));
+            return Math.Round((decimal)bytes / 1048576);
         }
 
         /// <summary>
@@ -45,19 +45,19 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
         {
             // Stays 0 when there is no quota, no usage or an error, so callers cannot tell these
             // cases apart.
-            decimal PercentQuotaUsed = new decimal(0);
+            decimal PercentQuotaUsed = 0;
             GlobalMethods gm = new GlobalMethods();
             try
             {
-                decimal MaxStorageLevel = (decimal)site.Quota.StorageMaximumLevel;
-                decimal StorageUsed = (decimal)site.Usage.Storage;
+                decimal MaxStorageLevel = site.Quota.StorageMaximumLevel;
+                decimal StorageUsed = site.Usage.Storage;
 
                 // Skipping a zero maximum avoids division by zero for sites with no quota limit.
-                if (MaxStorageLevel != new decimal(0) && StorageUsed != new decimal(0))
+                if (MaxStorageLevel != 0 && StorageUsed != 0)
                 {
                     // Rounded whole percent, e.g. 75 MB used of 100 MB gives 75; usage above the
                     // quota gives more than 100.
-                    PercentQuotaUsed = Math.Round(Decimal.Multiply(Decimal.Divide(StorageUsed, MaxStorageLevel), new Decimal(100)));
+                    PercentQuotaUsed = Math.Round(StorageUsed / MaxStorageLevel * 100);
                 }
             }
             catch (Exception ex)

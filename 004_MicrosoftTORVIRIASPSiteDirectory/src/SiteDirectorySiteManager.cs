@@ -42,7 +42,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                     using (SPSite s = new SPSite(globalSettings.SiteDirectoryGuid))
                     {
                         // The site URL is put into the label text as raw HTML.
-                        SiteDirectoryStatusLabel.Text = SPUtility.GetLocalizedString("$Resources:SiteDirectoryActivated", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + "<A href='" + s.Url.ToString() + "'>" + s.Url.ToString() + "</A>";
+                        SiteDirectoryStatusLabel.Text = SPUtility.GetLocalizedString("$Resources:SiteDirectoryActivated", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + "<A href='" + s.Url + "'>" + s.Url + "</A>";
                     }
                 }
             }

@@ -74,7 +74,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
                             global.WriteULSEntry(null, TraceSeverity.Medium, SPUtility.GetLocalizedString(
                                 "$Resources:ScanJobSuccess",
                                 "Microsoft.MCSUK.SPSiteDirectory2010.MessageText",
-                                GlobalConstants.LanguageCode) + WebApplication.Name.ToString());
+                                GlobalConstants.LanguageCode) + WebApplication.Name);
                         }
                     }
                 }

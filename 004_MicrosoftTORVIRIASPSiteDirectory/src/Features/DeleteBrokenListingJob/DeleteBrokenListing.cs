@@ -157,7 +157,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.DeleteBrokenListingJob
                                 if (!hm.DoesSiteExist(siteListingItemURLField.Url))
                                 {
                                     //Missing count - we will only delete the site
-                                    int iMissingCount = Convert.ToInt32(Convert.ToInt32(siteListingItem["SiteMissingCount"]) + 1);
+                                    int iMissingCount = Convert.ToInt32(siteListingItem["SiteMissingCount"]) + 1;
 
                                     //after this many iterations we will assume the content authors have decommission the site - and will remove from the site directory
                                     if (iMissingCount >= jobSettings.DeleteBrokenListingNumberScans)
@@ -190,7 +190,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.DeleteBrokenListingJob
                 // instance finished.
                 gm.WriteULSEntry(null,
                                  TraceSeverity.Medium,
-                                 SPUtility.GetLocalizedString("$Resources:DeleteJobSuccess", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + base.WebApplication.Name.ToString());
+                                 SPUtility.GetLocalizedString("$Resources:DeleteJobSuccess", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + base.WebApplication.Name);
             }
             catch (Exception ex)
             {

@@ -77,7 +77,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010.Features.ScanJob
 
                 // Logged only after all sites are processed; any exception stops the walk, and
                 // later sites are not processed in this run.
-                globalMethodsInstance.WriteULSEntry(null, TraceSeverity.Medium, SPUtility.GetLocalizedString("$Resources:ScanJobSuccess", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + this.WebApplication.Name.ToString());
+                globalMethodsInstance.WriteULSEntry(null, TraceSeverity.Medium, SPUtility.GetLocalizedString("$Resources:ScanJobSuccess", "Microsoft.MCSUK.SPSiteDirectory2010.MessageText", GlobalConstants.LanguageCode) + this.WebApplication.Name);
             }
             catch (Exception ex)
             {
