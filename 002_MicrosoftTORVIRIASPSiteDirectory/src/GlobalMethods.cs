@@ -182,8 +182,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
 
                 if (settings == null)
                 {
-                    SPPersistedObject parent = farm;
-                    settings = new GlobalSolutionSettings(farm.Id.ToString(), parent, Guid.NewGuid());
+                    settings = new GlobalSolutionSettings(farm.Id.ToString(), farm, Guid.NewGuid());
                     settings.Update();
                 }
             }
@@ -276,8 +275,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             {
                 if (settings == null)
                 {
-                    SPPersistedObject parent = webApplication;
-                    settings = new ScanJobSettings(webApplication.Id.ToString(), parent, Guid.NewGuid());
+                    settings = new ScanJobSettings(webApplication.Id.ToString(), webApplication, Guid.NewGuid());
                     settings.Update();
                 }
             }
@@ -306,8 +304,7 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
             {
                 if (settings == null)
                 {
-                    SPPersistedObject parent = webApplication;
-                    settings = new DeleteBrokenListingJobSettings(webApplication.Id.ToString(), parent, Guid.NewGuid());
+                    settings = new DeleteBrokenListingJobSettings(webApplication.Id.ToString(), webApplication, Guid.NewGuid());
                     settings.Update();
                 }
             }
