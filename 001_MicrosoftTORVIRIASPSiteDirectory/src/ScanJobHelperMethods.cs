@@ -372,8 +372,8 @@ namespace Microsoft.TORVIRIA.SPSiteDirectory2010
                                 // The indexers throw if the logo walk left the dictionary empty.
                                 // The catch then returns an empty value.
                                 Dictionary<string, string> siteLogo = GetNearestSiteLogo(webInSite, new Dictionary<string, string>(), scanJobSettings);
-                                siteImage.Description = siteLogo["Description"];
-                                siteImage.Url = siteLogo["Url"];
+                                siteImage.Description = siteLogo["Description"].ToString();
+                                siteImage.Url = siteLogo["Url"].ToString();
                             }
                             else
                             {
